@@ -1,0 +1,13 @@
+using System.Windows.Forms;
+
+namespace RemoteCenterWinForms
+{
+    /// <summary>
+    /// Which action a custom caption button performs.
+    /// </summary>
+    internal enum CaptionButtonMode
+    {
+        Minimize,
+        Close
+    }
+}
