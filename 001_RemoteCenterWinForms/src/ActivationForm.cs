@@ -432,7 +432,7 @@ namespace RemoteCenterWinForms
         /// Each corner is a quarter arc of a radius-sized circle, added clockwise from top-left.
         /// The bounds must be at least 2×radius in each dimension or the arcs overlap.
         /// </summary>
-        private static GraphicsPath CreateRoundedRectangle(Rectangle bounds, int radius)
+        internal static GraphicsPath CreateRoundedRectangle(Rectangle bounds, int radius)
         {
             int diameter = radius * 2;
             GraphicsPath path = new GraphicsPath();

@@ -107,7 +107,7 @@ namespace RemoteCenterWinForms
         /// Every request carries the key, machine hash, version and executable hash so the server
         /// can tie the event to this install.
         /// </summary>
-        private static Dictionary<string, object> BuildBaseRequest(LicenseData license)
+        internal static Dictionary<string, object> BuildBaseRequest(LicenseData license)
         {
             Dictionary<string, object> request = new Dictionary<string, object>();
             request["license_key"] = license.LicenseKey;
