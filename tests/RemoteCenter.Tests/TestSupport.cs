@@ -17,7 +17,7 @@ using Xunit;
 namespace RemoteCenter.Tests
 {
     /// <summary>
-    /// Runs the programs' own code on the test thread while a timer hands every form it opens, message
+    /// Runs the programs' own code on one UI thread while a timer hands every form it opens, message
     /// boxes included, to the test.
     /// </summary>
     internal static class TestSupport
