@@ -86,10 +86,10 @@ namespace RemoteCenterWinForms
             graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
             graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
             graphics.Clear(Color.Black);
-            Rectangle bottomContainer = new Rectangle(20, 0, ClientSize.Width - 40, ClientSize.Height - 100);
+            Rectangle imageArea = new Rectangle(20, 0, ClientSize.Width - 40, ClientSize.Height - 100);
             if (splashImage != null)
             {
-                graphics.DrawImage(splashImage, ContainImageRectangle(splashImage, bottomContainer));
+                graphics.DrawImage(splashImage, ContainImageRectangle(splashImage, imageArea));
             }
             
             DrawLoading(graphics);
@@ -111,10 +111,10 @@ namespace RemoteCenterWinForms
                 graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
                 graphics.Clear(Color.Transparent);
-                Rectangle bottomContainer = new Rectangle(20, 0, ClientSize.Width - 40, ClientSize.Height - 100);
+                Rectangle imageArea = new Rectangle(20, 0, ClientSize.Width - 40, ClientSize.Height - 100);
                 if (splashImage != null)
                 {
-                    graphics.DrawImage(splashImage, ContainImageRectangle(splashImage, bottomContainer));
+                    graphics.DrawImage(splashImage, ContainImageRectangle(splashImage, imageArea));
                 }
                 DrawLoading(graphics);
                 // Every visual change must go through this call. Invalidating the form alone would
