@@ -107,7 +107,7 @@ namespace RemoteCenterWinForms
             activateButton.BackColor = Color.FromArgb(3, 10, 20);
             activateButton.Cursor = Cursors.Hand;
             activateButton.SetBounds(154, 184, 252, 54);
-            activateButton.Click += new EventHandler(ActivateButtonClick);
+            activateButton.Click += ActivateButtonClick;
             card.Controls.Add(activateButton);
 
             statusLabel = new Label();

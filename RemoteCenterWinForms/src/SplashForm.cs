@@ -33,23 +33,23 @@ namespace RemoteCenterWinForms
 
             fadeInTimer = new Timer();
             fadeInTimer.Interval = 30;
-            fadeInTimer.Tick += new EventHandler(FadeInTimerTick);
+            fadeInTimer.Tick += FadeInTimerTick;
 
             closeTimer = new Timer();
             closeTimer.Interval = 2200;
-            closeTimer.Tick += new EventHandler(CloseTimerTick);
+            closeTimer.Tick += CloseTimerTick;
 
             loadingTimer = new Timer();
             loadingTimer.Interval = 24;
-            loadingTimer.Tick += new EventHandler(LoadingTimerTick);
+            loadingTimer.Tick += LoadingTimerTick;
 
             extractionWorker = new BackgroundWorker();
             extractionWorker.WorkerReportsProgress = true;
-            extractionWorker.DoWork += new DoWorkEventHandler(ExtractionWorkerDoWork);
-            extractionWorker.ProgressChanged += new ProgressChangedEventHandler(ExtractionWorkerProgressChanged);
-            extractionWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ExtractionWorkerRunWorkerCompleted);
+            extractionWorker.DoWork += ExtractionWorkerDoWork;
+            extractionWorker.ProgressChanged += ExtractionWorkerProgressChanged;
+            extractionWorker.RunWorkerCompleted += ExtractionWorkerRunWorkerCompleted;
 
-            Shown += new EventHandler(SplashFormShown);
+            Shown += SplashFormShown;
         }
 
         protected override CreateParams CreateParams
