@@ -376,7 +376,7 @@ namespace RemoteCenterWinForms
             {
                 using (FileStream stream = File.OpenRead(iconPath))
                 {
-                Icon = new Icon(stream);
+                    Icon = new Icon(stream);
                 }
             }
             catch

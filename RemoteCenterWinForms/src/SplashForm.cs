@@ -91,7 +91,7 @@ namespace RemoteCenterWinForms
             {
                 graphics.DrawImage(splashImage, ContainImageRectangle(splashImage, imageArea));
             }
-            
+
             DrawLoading(graphics);
         }
 
